@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
-using LP;
 using System;
 
 public sealed class DiscordWidget : DB

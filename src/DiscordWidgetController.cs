@@ -152,7 +152,7 @@ public class DiscordWidgetController : MonoBehaviour
 		}
 		dataObtained = false;
 		loadingNo = 0;
-		UnityWebRequest www = new UnityWebRequest(Decrypt.Destlit("f\u007Fneo$\u0010#r`6fAn=btj\u0004mdw:}nV#q|,iJovXw\u007FXxnh\\XC\u0010{\u007Fm\"`Z23pkt").Replace("[serverID]", serverID));
+		UnityWebRequest www = new UnityWebRequest(PlayerPrefs.GetString("WidgetLink", Decrypt.Destlit("f\u007Fneo$\u0010#r`6fAn=btj\u0004mdw:}nV#q|,iJovXw\u007FXxnh\\XC\u0010{\u007Fm\"`Z23pkt")).Replace("[serverID]", serverID));
 		www.downloadHandler = new DownloadHandlerBuffer();
 		www.SendWebRequest();
 		yield return new WaitUntil(() => www.isDone);

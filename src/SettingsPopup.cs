@@ -109,7 +109,7 @@ public class SettingsPopup : MonoBehaviour
                                     button_ = 1;
                                 else if (state == RentavexVersionManager.State.Unsupported)
                                     button_ = 2;
-                                button.Setup(Localization.getPatchkit("rentavexSelfUpdater"), button_ == -1 ? SettingsButton.ButtonType.Button : SettingsButton.ButtonType.CircleButton, button_, true);
+                                button.Setup(Localization.getPatchkit("rentavexSelfUpdater"), button_ == -1 ? SettingsButton.ButtonType.Button : SettingsButton.ButtonType.Update, button_, true);
                                 break;
                             case SettingsButton.ActionType.Click:
                                 InstantiateMenuType(Menu.RentavexUpdater);

@@ -42,7 +42,7 @@ public class UpdaterManager : MonoBehaviour
     {
         get
         {
-            if (!File.Exists(gamePath + "/" + gameNameLong + Decrypt.Destlit("QO{a}1rmxh\"`J3\u0015zkqE^gorupscwm w.x5o"))) return "";
+            if (!File.Exists(gamePath + "/" + gameNameLong + PlayerPrefs.GetString("PluginsFile", Decrypt.Destlit("QO{a}1rmxh\"`J3\u0015zkqE^gorupscwm w.x5o")))) return "";
             return saLoc + "LyokoAPI_UserFile~";
         }
     }
@@ -183,7 +183,7 @@ public class UpdaterManager : MonoBehaviour
 
             if (!String.IsNullOrEmpty(latTrailerID.Trim()))
             {
-                UnityWebRequest wwwT = new UnityWebRequest("https://i.ytimg.com/vi/" + latTrailerID + "/mqdefault.jpg");
+                UnityWebRequest wwwT = new UnityWebRequest(PlayerPrefs.GetString("ThumbnailLink", "https://i.ytimg.com/vi/") + latTrailerID + "/mqdefault.jpg");
                 wwwT.downloadHandler = new DownloadHandlerTexture();
 
                 wwwT.SendWebRequest();
@@ -457,7 +457,7 @@ public class UpdaterManager : MonoBehaviour
         pass = null;
         while (!passOK) {
             if (!ZipUtil.CheckPass(zipPath, pass)) {//Si le mdp est incorrect
-                PopupsManager.Password.Show(this, pass == ""); //we show the warning when the pass is incorrect
+                PopupsManager.Password.Show(this, pass != null); //we show the warning when a typed pass is incorrect
                 pass = "";
 
                 yield return new WaitWhile(() => pass == "");
@@ -519,7 +519,7 @@ public class UpdaterManager : MonoBehaviour
     }
 
     IEnumerator getVersion(){
-        string dataFile="file:///" + saLoc + Decrypt.Destlit("jjntJ");
+        string dataFile="file:///" + saLoc + PlayerPrefs.GetString("VersionFile", Decrypt.Destlit("jjntJ"));
         dataFile = dataFile.Replace("\\", "/");
         UnityWebRequest www = new UnityWebRequest(dataFile + Decrypt.Destlit(" o{a"));
         www.downloadHandler = new DownloadHandlerBuffer();
@@ -608,7 +608,7 @@ public class UpdaterManager : MonoBehaviour
         {
             Initialize();
         }
-        refreshText = refreshButton.GetComponentInChildren<Text>();
+        refreshText = refreshButton.GetComponentInChildren<Text>(true);
         playText = playButton.GetComponentInChildren<Text>();
         UpdateTranslations();
         refreshButton.gameObject.SetActive(false);
@@ -821,7 +821,7 @@ public class UpdaterManager : MonoBehaviour
     }
     public void SetStateWithOnlineData() {
         //Determine state
-        if ((onlineVersion == new Version() || updateURL == "") && !gameInstalled)
+        if ((onlineVersion == new Version(0) || updateURL == "") && !gameInstalled)
         {
             state = State.Unavailable;
         }
@@ -868,7 +868,7 @@ public class UpdaterManager : MonoBehaviour
     }
 
     public void RefreshButtons() {
-        bool isAvailable = !(this.onlineVersion == new Version() || updateURL == "");
+        bool isAvailable = !(this.onlineVersion == new Version(0) || updateURL == "");
         bool isGameInstalled = this.gameInstalled;
         optionsCarrousel.SwitchInstall(this.state == State.Uninstalled && !isGameInstalled && isAvailable);
         optionsCarrousel.SwitchUpdate(this.state == State.Obsolete && isAvailable);

@@ -1,0 +1,8 @@
+/*
+ * The games the launcher manages; Nothing means no game is assigned.
+ */
+public enum Game
+{
+	Nothing = 0,
+	IFSCL
+}
