@@ -81,7 +81,10 @@ public static class Scene
 		status.AddComponent<TMPLinkManager>();
 
 		um.progressBar = FilledBar(g, "Progress");
-		um.loadIcon = New<Image>("Load", g).gameObject;
+		var load = New<Image>("Load", g);
+		load.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+		load.sprite.name = "Loading";
+		um.loadIcon = load.gameObject;
 
 		var car = New<OptionsCarrousel>("Carrousel", g);
 		var c = car.transform;
@@ -145,7 +148,7 @@ public static class Scene
 		w.footerText = Label(bodyGroup, "Footer");
 		w.joinButton = Btn(bodyGroup, "Join", null, ""); // Join is added once the data is in
 		w.loading = New<Image>("Loading", bodyGroup);
-		Btn(bodyGroup, "Refresh", w.Refresh, "");
+		Btn(bodyGroup, "Refresh", w.Refresh);
 
 		channel.gameObject.SetActive(false);
 		member.gameObject.SetActive(false);
@@ -154,22 +157,7 @@ public static class Scene
 	static void BuildPopups(Transform canvas)
 	{
 		var pm = New<PopupsManager>("Popups", canvas);
-		var p = pm.transform;
-
-		// Each popup object is its own window: window/popup is its RectTransform.
-		var dialog = pm.dialog = New<DialogPopup>("Dialog", p);
-		var d = dialog.transform;
-		dialog.window = dialog.GetComponent<RectTransform>();
-		dialog.title = Label(d, "Title");
-		dialog.descr = New<TextMeshProUGUI>("Descr", d);
-		var buttons = New<HorizontalLayoutGroup>("Buttons", d);
-		buttons.spacing = 10;
-		dialog.buttonsContainer = buttons.transform;
-		var template = Btn(buttons.transform, "Template", null, ""); // copied per option, listeners set by OptionButton
-		template.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 30);
-		template.gameObject.SetActive(false);
-		dialog.buttonPrefab = template.gameObject;
-		dialog.closeButton = Btn(d, "Close", dialog.Cancel);
+		var p = pm.transform; // each popup object is its own window (window/popup is its RectTransform)
 
 		var password = pm.password = New<PasswordPopup>("Password", p);
 		var pw = password.transform;
@@ -178,6 +166,7 @@ public static class Scene
 		password.inputField = New<InputField>("Field", pw);
 		password.inputField.onValueChanged.AddListener(password.RefreshOk);
 		password.okButton = Btn(pw, "OK", password.Check, "");
+		password.okButton.interactable = false; // until something is typed (RefreshOk)
 		password.okText = TextOf(password.okButton);
 		Btn(pw, "Close", password.Cancel);
 
@@ -229,6 +218,25 @@ public static class Scene
 			settings.buttons.Add(sb);
 		}
 		Btn(s, "Close", settings.Cancel);
+
+		// Last, so it shows over the other popups.
+		var dialog = pm.dialog = New<DialogPopup>("Dialog", p);
+		var d = dialog.transform;
+		dialog.window = dialog.GetComponent<RectTransform>();
+		dialog.title = Label(d, "Title");
+		dialog.descr = New<TextMeshProUGUI>("Descr", d);
+		var buttons = New<HorizontalLayoutGroup>("Buttons", d);
+		buttons.spacing = 10;
+		dialog.buttonsContainer = buttons.transform;
+		// The option template is copied per option (OptionButton sets its listeners). It is active, so
+		// copies are active when OptionButton.Setup looks for their Text child; its inactive holder keeps
+		// it hidden and out of the container's clean-up.
+		var templates = New("Templates", buttons.transform);
+		var template = Btn(templates.transform, "Option", null, "");
+		template.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 30);
+		templates.SetActive(false);
+		dialog.buttonPrefab = template.gameObject;
+		dialog.closeButton = Btn(d, "Close", dialog.Cancel);
 
 		foreach (var popup in new MonoBehaviour[] { dialog, password, languages, updater, settings })
 			popup.gameObject.SetActive(false);

@@ -179,10 +179,9 @@ public class CSVReader
 	}
 	public string SafeParse(string ID, string column, string backupString = "", bool backupIfBlank = false)
 	{
-		string str = Parse(ID, column);
 		if(IDExists(ID))
 		{
-			
+			string str = Parse(ID, column);
 			if(backupIfBlank && str == "")
 			{
 				return backupString;

@@ -48,7 +48,7 @@ public class LanguagesPopup : MonoBehaviour
 	public void UpdateTranslations()
 	{
 		title.text = Localization.getPatchkit("languageSelection");
-		returnToSettings.GetComponentInChildren<Text>().text = Localization.getPatchkit("back");
+		returnToSettings.GetComponentInChildren<Text>(true).text = Localization.getPatchkit("back");
 	}
 
 	public void Cancel()

@@ -317,17 +317,25 @@ namespace UnityEngine
 				rest = space < 0 ? "" : arg.Substring(space + 1);
 			}
 			GameObject g = FindPath(path);
+			try { Act(words[0], path, rest, g); }
+			catch (Exception e) { Debug.LogException(e); }
+			return 0;
+		}
+
+		// What the mouse or keyboard does to the object g; exceptions are logged as Unity does.
+		static void Act(string command, string path, string rest, GameObject g)
+		{
 			if (g == null || !g.activeInHierarchy)
 			{
-				Print(words[0] + ": no active object at " + path);
-				return 0;
+				Print(command + ": no active object at " + path);
+				return;
 			}
 			if (!Interactable(g))
 			{
-				Print(words[0] + ": " + path + " is not interactable");
-				return 0;
+				Print(command + ": " + path + " is not interactable");
+				return;
 			}
-			switch (words[0])
+			switch (command)
 			{
 				case "click":
 					pointerTarget = g;
@@ -352,10 +360,9 @@ namespace UnityEngine
 					trigger.Fire(EventTriggerType.EndDrag, eventData);
 					break;
 				default:
-					Print("unknown command: " + words[0]);
+					Print("unknown command: " + command);
 					break;
 			}
-			return 0;
 		}
 
 		// Every active text, button, input field, progress fill and sprite, by object path.

@@ -47,7 +47,7 @@ public class HelpersTests
 			Assert.Equal("backup", sheet.SafeParse("blank", "Rentavex", "backup", true));
 		}
 
-		[Fact(Skip = "CSVReader.Parse reads column 1 of the one-cell Notfound line: ArgumentOutOfRangeException")]
+		[Fact]
 		public void SafeParseGivesTheBackupForAMissingRow()
 		{
 			Assert.Equal("backup", sheet.SafeParse("missing", "Rentavex", "backup"));

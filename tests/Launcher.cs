@@ -128,6 +128,12 @@ public sealed class Launcher : IDisposable
 		lock (output) return output.ToString();
 	}
 
+	// The screens printed by each `show`, in order.
+	public static string[] Screens(string output)
+	{
+		return output.Split(new[] { "--- screen ---" }, StringSplitOptions.None).Skip(1).Select(s => s.Substring(0, s.IndexOf("\n---"))).ToArray();
+	}
+
 	public void Dispose()
 	{
 		if (server != null && !server.HasExited) server.Kill();
