@@ -227,7 +227,7 @@ namespace UnityEngine
 			Input.down.Clear();
 		}
 
-		// Plays frames about 60 times a second, taking one typed command a frame, until the input
+		// Plays frames about 30 times a second, taking one typed command a frame, until the input
 		// ends or the application quits.
 		public static int Run(TextReader input)
 		{
@@ -255,7 +255,7 @@ namespace UnityEngine
 					else if (lines.IsCompleted) break;
 				}
 				Frame();
-				int rest = (int)((1.0 / 60 - (clock.Elapsed.TotalSeconds - start)) * 1000);
+				int rest = (int)((1.0 / 30 - (clock.Elapsed.TotalSeconds - start)) * 1000);
 				if (rest > 0) Thread.Sleep(rest);
 			}
 			return 0;
