@@ -202,7 +202,6 @@ namespace UnityEngine
 			Time.deltaTime = Math.Min(now - lastFrame, 0.333f);
 			Time.time += Time.deltaTime;
 			lastFrame = now;
-			Time.frameCount++;
 
 			foreach (MonoBehaviour b in ActiveBehaviours())
 				if (!b.started && b.isActiveAndEnabled) { b.started = true; Call(b, "Start"); }
@@ -410,7 +409,7 @@ namespace UnityEngine
 				{
 					var from = (RectTransform)pair.Key;
 					var to = (RectTransform)pair.Value;
-					to.localPosition = from.localPosition; to.localScale = from.localScale;
+					to.localPosition = from.localPosition;
 					to.sizeDelta = from.sizeDelta; to.anchoredPosition = from.anchoredPosition; to.pivot = from.pivot;
 				}
 			copy.transform.SetParent(parent, false);

@@ -20,8 +20,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return _name; } set { _name = value; } }
 
-		public int GetInstanceID() { return GetHashCode(); }
-
 		public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
 		public static bool operator ==(Object a, Object b)
 		{
@@ -52,7 +50,6 @@ namespace UnityEngine
 			return StandInPlayer.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>()
 				.Where(c => !(c is Behaviour) || ((Behaviour)(object)c).enabled).ToArray();
 		}
-		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -187,19 +184,6 @@ namespace UnityEngine
 			foreach (Coroutine co in coroutines) co.stopped = true;
 			coroutines.Clear();
 		}
-		public void StopCoroutine(Coroutine co)
-		{
-			if (co == null) return;
-			co.stopped = true;
-			coroutines.Remove(co);
-		}
-		public void Invoke(string methodName, float time) { StartCoroutine(InvokeLater(methodName, time)); }
-		IEnumerator InvokeLater(string methodName, float time)
-		{
-			yield return new WaitForSeconds(time);
-			StandInPlayer.Call(this, methodName);
-		}
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -207,17 +191,9 @@ namespace UnityEngine
 		internal readonly List<Transform> children = new List<Transform>();
 		Transform _parent;
 		public Vector3 localPosition;
-		public Vector3 localScale = Vector3.one;
 
 		public Transform parent { get { return _parent; } set { SetParent(value); } }
-		public Transform root { get { return _parent == null ? this : _parent.root; } }
-		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
-		public Vector3 position
-		{
-			get { return _parent == null ? localPosition : _parent.position + localPosition; }
-			set { localPosition = _parent == null ? value : value - _parent.position; }
-		}
 
 		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 		public void SetParent(Transform newParent, bool worldPositionStays)
@@ -250,7 +226,6 @@ namespace UnityEngine
 		public Vector2 sizeDelta;
 		public Vector2 anchoredPosition;
 		public Vector2 pivot = new Vector2(0.5f, 0.5f);
-		public Rect rect { get { return new Rect(0, 0, sizeDelta.x, sizeDelta.y); } }
 	}
 
 	public sealed class Coroutine : YieldInstruction
@@ -368,7 +343,6 @@ namespace UnityEngine
 
 		public static string version { get; set; } = "1.0.0";
 		public static string dataPath { get { return Path.Combine(Directory.GetCurrentDirectory(), "Rentavex_Data"); } }
-		public static bool isPlaying { get { return true; } }
 
 		public static SystemLanguage systemLanguage
 		{
@@ -501,7 +475,6 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get; internal set; }
 		public static float time { get; internal set; }
-		public static int frameCount { get; internal set; }
 	}
 
 	public struct Resolution
@@ -536,9 +509,7 @@ namespace UnityEngine
 	{
 		public static float Max(float a, float b) { return Math.Max(a, b); }
 		public static int Max(int a, int b) { return Math.Max(a, b); }
-		public static float Min(float a, float b) { return Math.Min(a, b); }
 		public static float Round(float f) { return (float)Math.Round(f); }
-		public static float Abs(float f) { return Math.Abs(f); }
 		public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
 		public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp(t, 0f, 1f); }
@@ -563,7 +534,6 @@ namespace UnityEngine
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 		public Vector3(float x, float y) : this(x, y, 0) { }
 		public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
-		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
