@@ -364,7 +364,7 @@ namespace UnityEngine
 			}
 		}
 
-		// Every active text, button, input field, progress fill and sprite, by object path.
+		// Every active text, button, input field, progress fill, sprite and plain coloured image, by object path.
 		public static string Show()
 		{
 			var lines = new List<string> { "--- screen ---" };
@@ -389,6 +389,7 @@ namespace UnityEngine
 				else if (c is Button) lines.Add(path + (Interactable(g) ? " [button]" : " [button, disabled]"));
 				else if (c is Image && ((Image)c).type == Image.Type.Filled) lines.Add(path + " [fill " + Math.Round(((Image)c).fillAmount * 100) + "%]");
 				else if (c is Image && ((Image)c).sprite != null) lines.Add(path + " [sprite " + ((Image)c).sprite.name + "]");
+				else if (c is Image && !((Color32)((Image)c).color).Equals((Color32)Color.white)) lines.Add(path + " [colour " + ((Image)c).color + "]");
 			}
 			foreach (Transform child in g.transform.children.ToList()) ShowObject(child.gameObject, lines);
 		}
