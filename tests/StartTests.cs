@@ -7,7 +7,7 @@ public class StartTests
 	{
 		using (var launcher = new Launcher(serve: false))
 		{
-			string[] screens = Launcher.Screens(launcher.Run("show\nwait 2\nshow\nwait 5\nshow\nclick Canvas/Options\nclick Canvas/Popups/Settings/Buttons/0\nshow\n"));
+			string[] screens = Launcher.Screens(launcher.Run("show\nwait 3\nshow\nwait 5\nshow\nclick Canvas/Options\nclick Canvas/Popups/Settings/Buttons/0\nshow\n"));
 
 			Assert.Contains("Canvas/Window/Bar/Title: \"RENTAVEX LAUNCHER v.1.0.0\"", screens[0]);
 			Assert.Contains("Canvas/Window/Credits: \"Code: Nimbleby - Design: Quillwright\"", screens[0]);
