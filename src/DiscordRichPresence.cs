@@ -68,12 +68,12 @@ public class DiscordRichPresence : MonoBehaviour
 	public void LoadPreferences()
 	{
 
-		showRichPresence = PlayerPrefs.GetInt("DRPC_show", 1) == 1;
 		displayDownloads = PlayerPrefs.GetInt("DRPC_dispDown", 1) == 1;
 		displayDownloadInfo = PlayerPrefs.GetInt("DRPC_dispDownInfo", 1) == 1;
 		displayPlayingInfo = PlayerPrefs.GetInt("DRPC_dispPlayInfo", 1) == 1;
 		displayRentavexUpdates = PlayerPrefs.GetInt("DRPC_dispKolUp", 1) == 1;
 		displayRentavexUpdatesInfo = PlayerPrefs.GetInt("DRPC_dispKolUpInfo", 1) == 1;
+		showRichPresence = PlayerPrefs.GetInt("DRPC_show", 1) == 1;
 		if(!CheckPrefsLogic())
 		{
 			SavePreferences();

@@ -1,6 +1,6 @@
 /*
  * Stand-in for DOTween (DG.Tweening): DOLocalMove moves a transform over its duration, frame by
- * frame, then runs OnComplete; DOKill stops the transform's tweens.
+ * frame, then prints where it ended and runs OnComplete; DOKill stops the transform's tweens.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -33,6 +33,7 @@ namespace DG.Tweening
 				if (k >= 1)
 				{
 					running.Remove(t);
+					StandInPlayer.Print("tween: " + t.target.path + " moved to " + t.to);
 					if (t.onComplete != null) t.onComplete();
 				}
 			}

@@ -257,6 +257,8 @@ namespace UnityEngine
 				int rest = (int)((1.0 / 30 - (clock.Elapsed.TotalSeconds - start)) * 1000);
 				if (rest > 0) Thread.Sleep(rest);
 			}
+			// The player shuts down: every object is disabled and destroyed.
+			foreach (GameObject root in Roots()) DestroyNow(root);
 			return 0;
 		}
 

@@ -1,6 +1,6 @@
 /*
- * Holds the scene's presence manager and hands each presence DiscordRichPresence builds to the
- * Discord client through DiscordRpc.
+ * Holds the scene's presence manager and, while it is on, hands each presence DiscordRichPresence
+ * builds to the Discord client through DiscordRpc.
  */
 using UnityEngine;
 
@@ -15,6 +15,7 @@ namespace DiscordPresence {
 		public static void UpdatePresence(string details, string state = null, long startTimestamp = 0, long endTimestamp = 0,
 			string largeImageKey = null, string largeImageText = null, string smallImageKey = null, string smallImageText = null,
 			string partyId = null, int partySize = 0, int partyMax = 0, string matchSecret = null, string joinSecret = null, string spectateSecret = null) {
+			if (instance == null || !instance.isActiveAndEnabled) return;
 			DiscordRpc.UpdatePresence(new DiscordRpc.RichPresence {
 				details = details, state = state, startTimestamp = startTimestamp, endTimestamp = endTimestamp,
 				largeImageKey = largeImageKey, largeImageText = largeImageText, smallImageKey = smallImageKey, smallImageText = smallImageText,
