@@ -265,11 +265,16 @@ namespace UnityEngine
 		// ---- typed commands ----
 		public static GameObject FindPath(string path)
 		{
-			string[] parts = path.Split(new[] { '/' }, 2);
-			GameObject root = Roots().FirstOrDefault(g => g.name == parts[0]);
-			if (root == null || parts.Length == 1) return root;
-			Transform t = root.transform.Find(parts[1]);
-			return t == null ? null : t.gameObject;
+			// Like Transform.Find, but where siblings share a name the active one is taken, as a click would.
+			string[] parts = path.Split('/');
+			GameObject g = Roots().FirstOrDefault(r => r.name == parts[0]);
+			foreach (string part in parts.Skip(1))
+			{
+				if (g == null) return null;
+				g = g.transform.children.Where(c => c.gameObject.name == part && !c.destroyed).Select(c => c.gameObject)
+					.OrderBy(c => c.activeSelf ? 0 : 1).FirstOrDefault();
+			}
+			return g;
 		}
 
 		static bool Interactable(GameObject g)

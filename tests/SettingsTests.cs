@@ -222,14 +222,17 @@ public class WindowTests
 	{
 		using (var launcher = new Launcher())
 		{
-			string output = launcher.Run("wait 3\nclick Canvas/Window/Minimize\ndrag Canvas/Window/Bar 100 -40\nfocus off\nfocus on\nkey F5\nshow\nwait 2\n" + Close + "show\n");
+			string output = launcher.Run("wait 3\nclick Canvas/Window/Minimize\ndrag Canvas/Window/Bar 100 -40\nfocus off\nshow\nfocus on\nkey F5\nshow\nwait 2\n" + Close + "show\n");
+			string[] s = Launcher.Screens(output);
 			string[] window = output.Split('\n').Where(l => l.StartsWith("window: ")).Select(l => l.Trim()).ToArray();
 
 			Assert.Equal(new[] { "window: style 1", "window: at 448,300 size 1024x480", "window: minimized", "window: at 498,320 size 1024x480",
 				"window: style 1", "window: at 498,320 size 1024x480" }, window);
-			Assert.Contains("Canvas/Game/Status: \"Retrieving data\"", Launcher.Screens(output)[0]);
+			Assert.Contains("Canvas/Window/Background [colour RGBA(18, 18, 18, 255)]", s[0]);
+			Assert.Contains("Canvas/Window/Background [colour RGBA(53, 53, 53, 255)]", s[1]);
+			Assert.Contains("Canvas/Game/Status: \"Retrieving data\"", s[1]);
 			Assert.Equal(2, output.Split('\n').Count(l => l.StartsWith("[Log] getOnlineVersionNumber response code: 200")));
-			Assert.Single(Launcher.Screens(output));
+			Assert.Equal(2, s.Length); // close quit before the last show
 			Assert.Contains("Application quit", output);
 		}
 	}
