@@ -192,6 +192,7 @@ public static class Scene
 		SelfUpdaterUI.Buttons.OptionButton Option(string name, UnityAction onClick)
 		{
 			var b = Btn(u, name, onClick, "");
+			b.gameObject.SetActive(false); // SelfUpdaterUI shows the options the state allows
 			return new SelfUpdaterUI.Buttons.OptionButton { button = b, text = TextOf(b) };
 		}
 		updater.buttons = new SelfUpdaterUI.Buttons {

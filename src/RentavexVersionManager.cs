@@ -143,7 +143,7 @@ public class RentavexVersionManager : MonoBehaviour
             if(verDis)
                 updateURL = "";
 
-            if (!string.IsNullOrEmpty(updateURL) && state == State.Obsolete)
+            if (!string.IsNullOrEmpty(updateURL) && onlineVersion > currentVersion)
             {
                 try
                 {

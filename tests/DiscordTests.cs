@@ -1,10 +1,6 @@
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 public class DiscordTests
@@ -13,32 +9,6 @@ public class DiscordTests
 	const string Idle = "Discord presence: details=\"Rentavex Launcher 1.0.0\" state=\"\" start=0 end=0 large=rentavex (\"Rentavex Launcher 1.0.0\") small= (\"\")";
 
 	static string[] Presences(string output) { return output.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith("Discord presence: ")).ToArray(); }
-
-	// Serves the game zip on 127.0.0.1: half at once, the rest 1.5 s later, so a download is seen under way.
-	static Launcher SlowZip(Launcher launcher)
-	{
-		byte[] zip = File.ReadAllBytes(Path.Combine(launcher.online, "IFSCL.zip"));
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		new Thread(() =>
-		{
-			while (true)
-				using (var client = listener.AcceptTcpClient())
-				using (var stream = client.GetStream())
-				{
-					var reader = new StreamReader(stream);
-					string request = reader.ReadLine(), line;
-					while (!string.IsNullOrEmpty(line = reader.ReadLine())) { }
-					byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + zip.Length + "\r\n\r\n");
-					stream.Write(head, 0, head.Length);
-					if (request == null || request.StartsWith("HEAD")) continue;
-					stream.Write(zip, 0, zip.Length / 2);
-					Thread.Sleep(1500);
-					stream.Write(zip, zip.Length / 2, zip.Length - zip.Length / 2);
-				}
-		}) { IsBackground = true }.Start();
-		return launcher.Sheet("URL.win", "IFSCL", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/IFSCL.zip");
-	}
 
 	[Fact]
 	public void WidgetHeaderSlidesUpLoadsTheServerJoinsRefreshesAndSlidesDown()
@@ -121,7 +91,7 @@ public class DiscordTests
 	{
 		using (var launcher = new Launcher())
 		{
-			string[] presences = Presences(SlowZip(launcher).Run("wait 3\nclick Canvas/Game/Carrousel/Install\nwait 5\n"));
+			string[] presences = Presences(launcher.SlowDownload("IFSCL", "IFSCL.zip", launcher.zip, 1500).Run("wait 3\nclick Canvas/Game/Carrousel/Install\nwait 5\n"));
 
 			Assert.Equal(Idle, presences[0]);
 			Assert.Contains(presences, p => Regex.IsMatch(p, "^Discord presence: details=\"Downloading IFSCL 3.6.2\" state=\"([1-9]\\d)% completed\" start=0 end=[1-9]\\d+ large=ifscl_36x \\(\"Downloading IFSCL 3.6.2\"\\) small=downloading \\(\"\\1%\"\\)$"));
@@ -137,7 +107,7 @@ public class DiscordTests
 			// Downloads off in the Discord RPC menu: its details toggle goes off and is disabled, as is the
 			// playing time's with "close after play" on; the download is not shown.
 			launcher.Pref("CloseAfterPlay", "1");
-			string output = SlowZip(launcher).Run("wait 3\nclick Canvas/Options\nclick Canvas/Popups/Settings/Buttons/1\nclick Canvas/Popups/Settings/Buttons/1\nshow\nclick Canvas/Popups/Settings/Close\nclick Canvas/Game/Carrousel/Install\nwait 3\n");
+			string output = launcher.SlowDownload("IFSCL", "IFSCL.zip", launcher.zip, 1500).Run("wait 3\nclick Canvas/Options\nclick Canvas/Popups/Settings/Buttons/1\nclick Canvas/Popups/Settings/Buttons/1\nshow\nclick Canvas/Popups/Settings/Close\nclick Canvas/Game/Carrousel/Install\nwait 3\n");
 			string screen = Launcher.Screens(output)[0];
 			Assert.Contains("Canvas/Popups/Settings/Buttons/2 [button, disabled]", screen);
 			Assert.Contains("Canvas/Popups/Settings/Buttons/2/Tick [sprite Empty]", screen);

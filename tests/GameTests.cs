@@ -3,11 +3,7 @@
 // folder buttons and the trailer.
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 public class GameTests
@@ -22,9 +18,8 @@ public class GameTests
 	}
 	static string Version(Launcher l) => File.ReadAllText(Path.Combine(l.gamePath, "IFSCL", "version.txt")).Replace("\n", ".");
 
-	// The game zip with 1.2 MB of incompressible padding, served half at once and the rest after a
-	// pause, so the download is seen midway. HEAD answers the length only.
-	static string Trickle(Launcher l, int pauseMs)
+	// The game zip with 1.2 MB of incompressible padding, so its size and progress show.
+	static byte[] PaddedZip(Launcher l)
 	{
 		var ms = new MemoryStream();
 		using (var zip = Ionic.Zip.ZipFile.Read(Path.Combine(l.online, "IFSCL.zip")))
@@ -35,31 +30,7 @@ public class GameTests
 			zip.AddEntry("IFSCL/pad.bin", pad);
 			zip.Save(ms);
 		}
-		byte[] body = ms.ToArray();
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		new Thread(() =>
-		{
-			try
-			{
-				while (true)
-					using (var client = listener.AcceptTcpClient())
-					{
-						var stream = client.GetStream();
-						var reader = new StreamReader(stream);
-						string request = reader.ReadLine();
-						while (!string.IsNullOrEmpty(reader.ReadLine())) { }
-						byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n");
-						stream.Write(head, 0, head.Length);
-						if (request.StartsWith("HEAD")) continue;
-						stream.Write(body, 0, (body.Length + 1) / 2);
-						Thread.Sleep(pauseMs);
-						stream.Write(body, (body.Length + 1) / 2, body.Length / 2);
-					}
-			}
-			catch (Exception) { }
-		}) { IsBackground = true }.Start();
-		return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/IFSCL.zip";
+		return ms.ToArray();
 	}
 
 	[Theory]
@@ -91,7 +62,7 @@ public class GameTests
 	{
 		using (var launcher = new Launcher())
 		{
-			launcher.Sheet("URL.win", "IFSCL", Trickle(launcher, 1800));
+			launcher.SlowDownload("IFSCL", "IFSCL.zip", PaddedZip(launcher), 1800);
 			string output = launcher.Run("wait 3\nshow\nclick Canvas/Game/Carrousel/Install\nwait 1\nshow\nwait 4.5\nshow\n" +
 				"type Canvas/Popups/Password/Field swordfish\nclick Canvas/Popups/Password/OK\nwait 0.5\nshow\n" +
 				"type Canvas/Popups/Password/Field xana\nclick Canvas/Popups/Password/OK\nwait 1\nshow\nkey F5\nwait 1.5\nshow\n");

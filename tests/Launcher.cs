@@ -101,6 +101,45 @@ public sealed class Launcher : IDisposable
 		return this;
 	}
 
+	// Serves body as the product's download (column of the sheet) from 127.0.0.1 under the name file:
+	// HEAD gets its length; a GET gets half of it at once and the rest after pauseMs, so a download is
+	// seen under way.
+	public Launcher SlowDownload(string column, string file, byte[] body, int pauseMs)
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		new Thread(() =>
+		{
+			while (true)
+			{
+				TcpClient client = listener.AcceptTcpClient();
+				new Thread(() =>
+				{
+					try
+					{
+						using (client)
+						{
+							var stream = client.GetStream();
+							var reader = new StreamReader(stream);
+							string request = reader.ReadLine();
+							while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+							byte[] head = System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n");
+							stream.Write(head, 0, head.Length);
+							if (request.StartsWith("HEAD")) return;
+							stream.Write(body, 0, body.Length / 2);
+							Thread.Sleep(pauseMs);
+							stream.Write(body, body.Length / 2, body.Length - body.Length / 2);
+						}
+					}
+					catch (IOException) { } // the launcher went away
+				}) { IsBackground = true }.Start();
+			}
+		}) { IsBackground = true }.Start();
+		return Sheet("URL.win", column, "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/" + file);
+	}
+
+	public byte[] zip { get { return File.ReadAllBytes(Path.Combine(online, "IFSCL.zip")); } }
+
 	// Puts an installed game of that version in app/IFSCL, as the zip would leave it.
 	public Launcher InstallGame(string version)
 	{

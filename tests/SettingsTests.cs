@@ -3,10 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Xunit;
 
 public class SettingsTests
@@ -147,47 +143,16 @@ public class SettingsTests
 
 public class WindowTests
 {
-	// Answers with a big size, and trickles a GET's body slowly, so a download lasts.
-	static TcpListener SlowServer()
-	{
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		listener.BeginAcceptTcpClient(Answer, listener);
-		return listener;
-	}
-
-	static void Answer(IAsyncResult accepted)
-	{
-		var listener = (TcpListener)accepted.AsyncState;
-		try
-		{
-			using (TcpClient client = listener.EndAcceptTcpClient(accepted))
-			{
-				listener.BeginAcceptTcpClient(Answer, listener);
-				var stream = client.GetStream();
-				var reader = new StreamReader(stream);
-				string request = reader.ReadLine();
-				while (reader.ReadLine() != "") { }
-				byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000000\r\nConnection: close\r\n\r\n");
-				stream.Write(head, 0, head.Length);
-				while (request.StartsWith("GET")) { stream.Write(new byte[1000], 0, 1000); Thread.Sleep(100); }
-			}
-		}
-		catch (Exception) { } // the launcher went away
-	}
-
 	const string Close = "click Canvas/Window/Close\n";
 
 	[Fact]
 	public void QuitWhileDownloadingAsksEnterEscapeAndCancelStayQuitCancelsAndQuits()
 	{
-		TcpListener slow = SlowServer();
 		using (var launcher = new Launcher())
 		{
-			launcher.Sheet("URL.win", "IFSCL", "http://127.0.0.1:" + ((IPEndPoint)slow.LocalEndpoint).Port + "/IFSCL.zip");
+			launcher.SlowDownload("IFSCL", "IFSCL.zip", launcher.zip, 60000);
 			string output = launcher.Run("wait 3\nclick Canvas/Game/Carrousel/Install\nwait 1\n" + Close + "show\nkey Return\nwait 0.1\nshow\n" + Close + "key Escape\nwait 0.1\nshow\n"
 				+ Close + "click Canvas/Popups/Dialog/Buttons/cancel\nwait 0.1\nshow\n" + Close + "click Canvas/Popups/Dialog/Buttons/quit\nwait 1\nshow\n");
-			slow.Stop();
 			string[] s = Launcher.Screens(output);
 
 			Assert.Contains("Canvas/Popups/Dialog/Descr: \"A download is in progress.", s[0]);
