@@ -418,7 +418,6 @@ namespace UnityEngine.Networking
 		// code -1 keeps the response code already received (0 when none came).
 		void Fail(long failCode, string message)
 		{
-			DownloadHandler handler;
 			lock (sync)
 			{
 				if (aborted || done)
@@ -426,18 +425,8 @@ namespace UnityEngine.Networking
 				if (failCode >= 0)
 					code = failCode;
 				errorText = message;
-				handler = handlerInUse;
 			}
-			if (handler != null)
-				handler.Finish(false);
-			lock (sync)
-			{
-				if (aborted || done)
-					return;
-				httpRequest = null;
-				httpResponse = null;
-				done = true;
-			}
+			Complete();
 		}
 	}
 
