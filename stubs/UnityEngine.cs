@@ -244,9 +244,7 @@ namespace UnityEngine
 			if (w is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame) return false;
 			if (w is WaitForSeconds) return Time.time >= resumeAt;
-			if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
 			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
-			if (w is Coroutine) return ((Coroutine)w).finished;
 			return true;
 		}
 
@@ -271,7 +269,6 @@ namespace UnityEngine
 				if (y is IEnumerator) { stack.Push((IEnumerator)y); continue; }
 				waitingOn = y;
 				if (y is WaitForSeconds) resumeAt = Time.time + ((WaitForSeconds)y).seconds;
-				if (y is CustomYieldInstruction && !((CustomYieldInstruction)y).keepWaiting && !(y is WaitForSeconds)) { }
 				return;
 			}
 			finished = true;
