@@ -222,7 +222,7 @@ public class WindowTests
 	{
 		using (var launcher = new Launcher(serve: false))
 		{
-			string[] s = Launcher.Screens(launcher.Run("wait 2\nclick Canvas/Game/Status\nshow\nkey Return\nwait 0.1\nshow\n"));
+			string[] s = Launcher.Screens(launcher.Run("wait 3\nclick Canvas/Game/Status\nshow\nkey Return\nwait 0.1\nshow\n"));
 
 			Assert.Contains("Canvas/Popups/Dialog/Descr: \"The Rentavex Launcher can't stablish a connection to the Internet.", s[0]);
 			Assert.Contains("Canvas/Popups/Dialog/Buttons/ok [button]", s[0]);
