@@ -176,7 +176,7 @@ public class Localization : MonoBehaviour{
 				}
 			}
 			else{
-				if(language == ""){
+				if(_language == ""){
 					ChangeLanguage("en", sendUpdate);
 				}
 				Debug.LogWarning("Trying to stablish an invalid language");

@@ -19,4 +19,17 @@ public class StartTests
 			Assert.Contains("Canvas/Popups/SelfUpdater/Status: \"Impossible to stablish a connection to the Internet\"", screens[3]);
 		}
 	}
+
+	[Fact]
+	public void AnUnknownSavedLanguageStartsInEnglish()
+	{
+		using (var launcher = new Launcher().Pref("Language", "de"))
+		{
+			string output = launcher.Run("wait 3\nshow\n");
+
+			Assert.Contains("Trying to stablish an invalid language", output);
+			Assert.Contains("Canvas/Game/Play/Text: \"PLAY\"", Launcher.Screens(output)[0]);
+			Assert.Contains("Canvas/Game/Status: \"This game isn't installed", Launcher.Screens(output)[0]);
+		}
+	}
 }
