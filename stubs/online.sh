@@ -23,7 +23,7 @@ if ! [[ "$game_version" =~ ^[0-9]+(\.[0-9]+){1,3}$ ]]; then
 	echo "GAME_VERSION must be numbers separated by dots, e.g. 3.6.2 (got '$game_version')" >&2
 	exit 2
 fi
-for tool in mcs zip; do
+for tool in mcs gcc zip; do
 	command -v "$tool" >/dev/null || { echo "$tool is missing (apt-get install -y ${tool/mcs/mono-devel})" >&2; exit 1; }
 done
 
@@ -35,7 +35,7 @@ mcs -nologo -out:"$online/RentavexSetup.exe" "$here/setup/Setup.cs"
 
 # Game zip: IFSCL.exe and IFSCL/ (the game's data folder) at the zip root.
 mkdir -p "$work/IFSCL"
-mcs -nologo -out:"$work/IFSCL.exe" "$here/game/IFSCL.cs"
+gcc -O2 -o "$work/IFSCL.exe" "$here/game/IFSCL.c"
 # version.txt: the version's numbers one a line, no trailing newline (read with .Replace("\n", ".")).
 printf '%s' "${game_version//./$'\n'}" > "$work/IFSCL/version.txt"
 # plugins.txt: its presence tells the launcher the game has a plugins folder.

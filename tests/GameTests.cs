@@ -3,6 +3,7 @@
 // folder buttons and the trailer.
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -149,13 +150,29 @@ public class GameTests
 	{
 		using (var launcher = new Launcher())
 		{
-			launcher.Pref("CloseAfterPlay", "1").InstallGame("3.6.2");
-			using (var zip = Ionic.Zip.ZipFile.Read(Path.Combine(launcher.online, "IFSCL.zip")))
-				zip["IFSCL.exe"].ExtractWithPassword(launcher.gamePath, "xana");
+			launcher.Pref("CloseAfterPlay", "1").InstallGame("3.6.2").RunnableGame();
 			string output = launcher.Run("wait 3\nclick Canvas/Game/Play\nwait 1\n");
 
 			Assert.Contains("IFSCL stand-in game started with arguments: \n", output);
 			Assert.Contains("Application quit", output);
+		}
+	}
+
+	[Fact]
+	public void WhileTheGameRunsDiscordShowsItAndAnUninstallWaitsForItToClose()
+	{
+		using (var launcher = new Launcher())
+		{
+			launcher.InstallGame("3.6.2").RunnableGame();
+			string output = launcher.Run("wait 3\nclick Canvas/Game/Play\nwait 1\nclick Canvas/Game/Carrousel/Uninstall\nclick Canvas/Popups/Dialog/Buttons/uninstall\nwait 1\nshow\nwait 10\nshow\n");
+			string[] screens = Launcher.Screens(output), presences = output.Split('\n').Where(l => l.StartsWith("Discord presence: ")).ToArray();
+
+			Assert.Matches("^Discord presence: details=\"Playing IFSCL 3.6.2\" state=\"\" start=[1-9]\\d+ end=0 large=ifscl_36x \\(\"Playing IFSCL 3.6.2\"\\) small=playing", presences[1]);
+			Assert.Contains("Canvas/Popups/Dialog/Descr: \"The game is still open.\\nThe uninstallation needs you to close the game firstly.", screens[0]);
+			Assert.Equal("Uninstall", Action(screens[0]));
+			Assert.StartsWith("Discord presence: details=\"Rentavex Launcher 1.0.0\"", presences.Last());
+			Assert.StartsWith("This game isn't installed", Status(screens[1]));
+			Assert.False(Directory.Exists(launcher.gamePath));
 		}
 	}
 

@@ -126,9 +126,10 @@ public sealed class Launcher : IDisposable
 							byte[] head = System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n");
 							stream.Write(head, 0, head.Length);
 							if (request.StartsWith("HEAD")) return;
-							stream.Write(body, 0, body.Length / 2);
+							int half = (body.Length + 1) / 2; // at least 50%
+							stream.Write(body, 0, half);
 							Thread.Sleep(pauseMs);
-							stream.Write(body, body.Length / 2, body.Length - body.Length / 2);
+							stream.Write(body, half, body.Length - half);
 						}
 					}
 					catch (IOException) { } // the launcher went away
@@ -146,6 +147,15 @@ public sealed class Launcher : IDisposable
 		Directory.CreateDirectory(Path.Combine(gamePath, "IFSCL"));
 		File.WriteAllText(Path.Combine(gamePath, "IFSCL", "version.txt"), version.Replace(".", "\n"));
 		File.WriteAllText(Path.Combine(gamePath, "IFSCL", "plugins.txt"), "plugins\n");
+		return this;
+	}
+
+	// Unzips the stand-in game's IFSCL.exe into app/IFSCL and makes it runnable, as the README does.
+	public Launcher RunnableGame()
+	{
+		using (var zip = Ionic.Zip.ZipFile.Read(Path.Combine(online, "IFSCL.zip")))
+			zip["IFSCL.exe"].ExtractWithPassword(gamePath, "xana");
+		Process.Start("chmod", "+x \"" + Path.Combine(gamePath, "IFSCL.exe") + "\"").WaitForExit();
 		return this;
 	}
 
