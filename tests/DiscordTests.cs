@@ -8,7 +8,7 @@ public class DiscordTests
 	const string W = "Canvas/DiscordWidget/", C = W + "BodyGroup/Body/Scroll View/Content/";
 	const string Idle = "Discord presence: details=\"Rentavex Launcher 1.0.0\" state=\"\" start=0 end=0 large=rentavex (\"Rentavex Launcher 1.0.0\") small= (\"\")";
 
-	static string[] Presences(string output) { return output.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith("Discord presence: ")).ToArray(); }
+	internal static string[] Presences(string output) { return output.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith("Discord presence: ")).ToArray(); }
 
 	[Fact]
 	public void WidgetHeaderSlidesUpLoadsTheServerJoinsRefreshesAndSlidesDown()

@@ -165,7 +165,7 @@ public class GameTests
 		{
 			launcher.InstallGame("3.6.2").RunnableGame();
 			string output = launcher.Run("wait 3\nclick Canvas/Game/Play\nwait 1\nclick Canvas/Game/Carrousel/Uninstall\nclick Canvas/Popups/Dialog/Buttons/uninstall\nwait 1\nshow\nwait 10\nshow\n");
-			string[] screens = Launcher.Screens(output), presences = output.Split('\n').Where(l => l.StartsWith("Discord presence: ")).ToArray();
+			string[] screens = Launcher.Screens(output), presences = DiscordTests.Presences(output);
 
 			Assert.Matches("^Discord presence: details=\"Playing IFSCL 3.6.2\" state=\"\" start=[1-9]\\d+ end=0 large=ifscl_36x \\(\"Playing IFSCL 3.6.2\"\\) small=playing", presences[1]);
 			Assert.Contains("Canvas/Popups/Dialog/Descr: \"The game is still open.\\nThe uninstallation needs you to close the game firstly.", screens[0]);
