@@ -205,7 +205,7 @@ public class CSVReader
 	}
 	public List<string> GetSimpleColumns()
 	{
-		List<string> _columns = GetColumns();
+		List<string> _columns = new List<string>(GetColumns());
 		_columns.RemoveAt(0);
 		return _columns;
 	}

@@ -175,6 +175,7 @@ public class RentavexVersionManager : MonoBehaviour
             SetStateWithOnlineData(true);
         }
 
+        www.Dispose();
         checking = false;
     }
 
@@ -243,6 +244,7 @@ public class RentavexVersionManager : MonoBehaviour
         {
             state = State.Error;
             Debug.LogError("Error on downloading setup:\n" + req.error);
+            downloadingSetup = false;
             yield break;
         }
 
@@ -250,6 +252,7 @@ public class RentavexVersionManager : MonoBehaviour
         {
             state = State.Error;
             Debug.LogError("The HTTP request returned an error code: " + req.responseCode);
+            downloadingSetup = false;
             yield break;
         }
 
@@ -260,6 +263,7 @@ public class RentavexVersionManager : MonoBehaviour
             PopupsManager.Dialog.Show(DialogPopup.Type.Info, "downloadIncomplete");
 
             Debug.LogError("Downloaded zip file is incomplete. The download was interrupted for an unknown reason before finishing.");
+            downloadingSetup = false;
             yield break;
         }
 

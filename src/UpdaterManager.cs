@@ -131,6 +131,7 @@ public class UpdaterManager : MonoBehaviour
     public string trailerListID = "";
 
     protected Task task;
+    readonly object unzipping = new object(); //held while the zip is extracted
 
     private void Awake()
     {
@@ -310,6 +311,7 @@ public class UpdaterManager : MonoBehaviour
             state = State.Error;
             Debug.LogError("The HTTP request returned an error code: " + req.responseCode);
             errorCode = req.responseCode.ToString();
+            downloadingSetup = false;
             yield break;
         }
         if (!String.IsNullOrEmpty(req.error))
@@ -317,6 +319,7 @@ public class UpdaterManager : MonoBehaviour
             state = State.Error;
             Debug.LogError("Error on downloading setup:\n" + req.error);
             errorCode = req.error;
+            downloadingSetup = false;
             yield break;
         }
 
@@ -325,6 +328,7 @@ public class UpdaterManager : MonoBehaviour
             state = State.Error;
             PopupsManager.Dialog.Show(DialogPopup.Type.Info, "downloadIncomplete");
             Debug.LogError("Downloaded zip file is incomplete. The download was interrupted for an unknown reason before finishing.");
+            downloadingSetup = false;
             yield break;
         }
 
@@ -441,10 +445,11 @@ public class UpdaterManager : MonoBehaviour
         }
         PopupsManager.Dialog.Cancel();
 
-        if (!ZipFile.CheckZip(zipPath))
+        if (!ZipFile.IsZipFile(zipPath) || !ZipFile.CheckZip(zipPath))
         {
             state = State.Error;
             Debug.LogError("Installation error: downloaded zip is empty");
+            if (Directory.Exists(gamePath + "_old")) Directory.Move(gamePath + "_old", gamePath); //put the previous version back
             installationLaunched = false;
             StartCoroutine(this.getVersion());
             StartCoroutine(this.updateIcon());
@@ -471,7 +476,7 @@ public class UpdaterManager : MonoBehaviour
         //CREATION DU JEU
         string pathSource = zipPath;
         yield return Ninja.JumpBack;
-        ZipUtil.UnzipWithPass(pathSource, pathSave, pass, UpdateInstallProgress);
+        lock (unzipping) if (installationLaunched) ZipUtil.UnzipWithPass(pathSource, pathSave, pass, UpdateInstallProgress);
         yield return Ninja.JumpToUnity;
 
         //restore LAPI folder from the backup saved before update
@@ -512,6 +517,7 @@ public class UpdaterManager : MonoBehaviour
 
     public void UpdateInstallProgress(System.Object sender, ExtractProgressEventArgs e)
     {
+        e.Cancel = !installationLaunched; //the installation was cancelled: stop extracting
         if (e.EventType == ZipProgressEventType.Extracting_BeforeExtractEntry)
         {
             downloadPercentage_threadSafe = (int)((((float)e.EntriesExtracted) / ((float)e.EntriesTotal))*100);
@@ -1010,7 +1016,6 @@ public class UpdaterManager : MonoBehaviour
             {
                 installationLaunched = false;
                 showLoad = false;
-                Initialize();
                 Debug.LogError(ex.Message);
             }
 
@@ -1025,7 +1030,6 @@ public class UpdaterManager : MonoBehaviour
             {
                 installationLaunched = false;
                 showLoad = false;
-                Initialize();
                 Debug.LogError(ex.Message);
             }
         }
@@ -1069,6 +1073,8 @@ public class UpdaterManager : MonoBehaviour
 
     public void CancelInstallation() {
         StopAllCoroutines();
+        installationLaunched = false;
+        lock (unzipping) { } //wait for the extraction to stop before rolling back
         CancelPassword();
         canClose = 0;
     }
@@ -1115,6 +1121,7 @@ public class UpdaterManager : MonoBehaviour
                 {
                     running = true;
                 }
+                checkProc.Dispose();
             }
             return running;
         }

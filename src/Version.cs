@@ -37,8 +37,8 @@ public class Version {
 			num3 = num % 10;
 		} else if(num >= -9999 && num <= 9999) {
 			num1 = num / 1000;
-			num2 = (num - 1000 * num1) / 10;
-			num3 = (num - 1000 * num1 - 100 * num2) / 100;
+			num2 = (num - 1000 * num1) / 100;
+			num3 = (num - 1000 * num1 - 100 * num2) / 10;
 			num4 = (int)(num - 1000 * num1 - 100 * num2 - 10 * num3);
 		} else {
 			UnityEngine.Debug.Log("Creating version information: Input is out of boundaries: "+num+" - [-9999,9999]");
@@ -75,7 +75,7 @@ public class Version {
 		int finalNo1 = 0;
 		int finalNo2 = 0;
 		float finalNo3 = 0;
-		int finalNo4 = -1;
+		int finalNo4 = 0;
 
 
 		if(no >= -99 && no <= 99) {
@@ -88,8 +88,8 @@ public class Version {
 			finalNo3 = no - 100 * finalNo1 - 10 * finalNo2;
 		} else if(no >= -9999 && no <= 9999) {
 			finalNo1 = (int)(no / 1000);
-			finalNo2 = (int)((no - 1000 * finalNo1) / 10);
-			finalNo3 = (int)((no - 1000 * finalNo1 - 100 * finalNo2) / 100);
+			finalNo2 = (int)((no - 1000 * finalNo1) / 100);
+			finalNo3 = (int)((no - 1000 * finalNo1 - 100 * finalNo2) / 10);
 			finalNo4 = (int)(no - 1000 * finalNo1 - 100 * finalNo2 - 10 * finalNo3);
 		} else {
 			UnityEngine.Debug.Log("Creating version information: Input is out of boundaries: "+no+" - [-9999,9999]");
@@ -105,7 +105,7 @@ public class Version {
         unchecked // Overflow is fine, just wrap
         {
             int hash = 17;
-            hash = hash * 23 + num1.GetHashCode();
+            hash = hash * 23 + Math.Max(num1, 0).GetHashCode();
             hash = hash * 23 + num2.GetHashCode();
             hash = hash * 23 + num3.GetHashCode();
             hash = hash * 23 + num4.GetHashCode();
@@ -114,7 +114,8 @@ public class Version {
     }
 
 	public override bool Equals(object other) {
-		return other is Version ? (this.number == ((Version)other).number) : false;
+		// part by part (a missing first part counts as 0), so 1.12.3 and 11.2.3 differ
+		return other is Version v ? (Math.Max(num1, 0) == Math.Max(v.num1, 0) && num2 == v.num2 && num3 == v.num3 && num4 == v.num4) : false;
 	}
 
 	public bool IsSameVersion(Version other) {
@@ -125,7 +126,7 @@ public class Version {
 		return this.IsSameVersion(other) && this.num4 != other.num4;
 	}
 	
-	public static bool operator ==(Version a, Version b) => a.number == b.number;
+	public static bool operator ==(Version a, Version b) => ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
 	public static bool operator !=(Version a, Version b) => !(a == b);
 	public static bool operator <(Version a, Version b) {
 		var res = false;

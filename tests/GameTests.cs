@@ -131,6 +131,59 @@ public class GameTests
 	}
 
 	[Fact]
+	public void CancellingWhileUnzippingStopsTheUnzipBeforeRollingBack()
+	{
+		using (var launcher = new Launcher())
+		{
+			var ms = new MemoryStream();
+			using (var zip = Ionic.Zip.ZipFile.Read(Path.Combine(launcher.online, "IFSCL.zip")))
+			{
+				zip.Password = "xana";
+				for (int i = 0; i < 4000; i++) zip.AddEntry("IFSCL/data/" + i + ".bin", new byte[2048]);
+				zip.Save(ms);
+			}
+			File.WriteAllBytes(Path.Combine(launcher.online, "IFSCL.zip"), ms.ToArray());
+			launcher.InstallGame("3.6.1");
+			string[] screens = Launcher.Screens(launcher.Run("wait 3\nclick Canvas/Game/Carrousel/Update\nwait 4\n" +
+				"type Canvas/Popups/Password/Field xana\nclick Canvas/Popups/Password/OK\nwait 1\nshow\nclick Canvas/Game/Carrousel/Cancel\nclick Canvas/Popups/Dialog/Buttons/yes\nwait 3\nshow\n"));
+
+			Assert.DoesNotContain("<mspace=10>00</mspace>%", Status(screens[0])); // unzipping
+			Assert.StartsWith(@"You're not running the latest version\nCurrent: 3.6.1 → Latest: 3.6.2", Status(screens[1]));
+			Assert.Equal("3.6.1", Version(launcher));
+			Assert.False(Directory.Exists(Path.Combine(launcher.gamePath, "IFSCL", "data")));
+			Assert.False(Directory.Exists(launcher.gamePath + "_old"));
+		}
+	}
+
+	[Fact]
+	public void AnUpdateThatIsNoZipLeavesTheInstalledGame()
+	{
+		using (var launcher = new Launcher())
+		{
+			File.WriteAllBytes(Path.Combine(launcher.online, "bad.zip"), new byte[4096]);
+			launcher.Sheet("URL.win", "IFSCL", "http://127.0.0.1:" + launcher.port + "/bad.zip").InstallGame("3.6.1");
+			string output = launcher.Run("wait 3\nclick Canvas/Game/Carrousel/Update\nwait 4\n");
+
+			Assert.Contains("Installation error: downloaded zip is empty", output);
+			Assert.Equal("3.6.1", Version(launcher));
+			Assert.False(Directory.Exists(launcher.gamePath + "_old"));
+		}
+	}
+
+	[Fact]
+	public void AfterADownloadBreaksRepairDownloadsAgain()
+	{
+		using (var launcher = new Launcher())
+		{
+			launcher.InstallGame("3.6.1").SlowDownload("IFSCL", "IFSCL.zip", launcher.zip, 0, cut: true);
+			string output = launcher.Run("wait 3\nclick Canvas/Game/Carrousel/Update\nwait 3\nclick Canvas/Game/Carrousel/Repair\nwait 3\n");
+
+			Assert.Equal(2, Regex.Matches(output, "Download finished at").Count);
+			Assert.DoesNotContain("Download called more than once", output);
+		}
+	}
+
+	[Fact]
 	public void UninstallAsksThenDeletesTheGame()
 	{
 		using (var launcher = new Launcher())

@@ -52,6 +52,14 @@ public class HelpersTests
 		{
 			Assert.Equal("backup", sheet.SafeParse("missing", "Rentavex", "backup"));
 		}
+
+		[Fact]
+		public void SimpleColumnsLeaveTheHeaderRowAsItIs()
+		{
+			var reader = CSVReader.New("ID,Rentavex,IFSCL\ncurVer,1.2.3,4.5.6");
+			Assert.Equal(new List<string> { "Rentavex", "IFSCL" }, reader.GetSimpleColumns());
+			Assert.Equal("4.5.6", reader.Parse("curVer", "IFSCL"));
+		}
 	}
 
 	[Collection("engine")]
@@ -75,6 +83,24 @@ public class HelpersTests
 			Assert.True(v == Version.CreateFromFullNumber("1.2.3.0"));
 			Version build = Version.CreateFromFullNumber("1.2.3.1");
 			Assert.True(v < build && v != build && v.IsSameVersionDifferentBuild(build));
+		}
+
+		[Fact]
+		public void NumbersSplitIntoOneDigitAPart()
+		{
+			foreach (Version v in new[] { new Version(1234), Version.CreateFromNumber(1234) })
+				Assert.Equal(new object[] { 1, 2, 3f, 4 }, new object[] { v.num1, v.num2, v.num3, v.num4 });
+			Assert.True(Version.CreateFromNumber(123) == Version.CreateFromFullNumber("1.2.3"));
+		}
+
+		[Fact]
+		public void EqualityGoesPartByPartAndTakesNull()
+		{
+			Version v = Version.CreateFromFullNumber("1.12.3");
+			Assert.False(v == Version.CreateFromFullNumber("11.2.3"));
+			Assert.False(v == null);
+			Assert.True((Version)null == null);
+			Assert.True(new Version(0) == Version.CreateFromFullNumber(""));
 		}
 
 		[Fact]

@@ -103,8 +103,8 @@ public sealed class Launcher : IDisposable
 
 	// Serves body as the product's download (column of the sheet) from 127.0.0.1 under the name file:
 	// HEAD gets its length; a GET gets half of it at once and the rest after pauseMs, so a download is
-	// seen under way.
-	public Launcher SlowDownload(string column, string file, byte[] body, int pauseMs)
+	// seen under way, or, with cut, the connection closes after the half.
+	public Launcher SlowDownload(string column, string file, byte[] body, int pauseMs, bool cut = false)
 	{
 		var listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
@@ -128,6 +128,7 @@ public sealed class Launcher : IDisposable
 							if (request.StartsWith("HEAD")) return;
 							int half = (body.Length + 1) / 2; // at least 50%
 							stream.Write(body, 0, half);
+							if (cut) return;
 							Thread.Sleep(pauseMs);
 							stream.Write(body, half, body.Length - half);
 						}

@@ -66,6 +66,18 @@ public class SelfUpdateTests
 	}
 
 	[Fact]
+	public void AFailedDownloadShowsTheErrorAndRefreshChecksAgain()
+	{
+		using (var launcher = new Launcher().Sheet("curVerNum.win", "Rentavex", "1.1.0").SlowDownload("Rentavex", "RentavexSetup.exe", new byte[2097152], 0, cut: true))
+		{
+			var screens = Launcher.Screens(launcher.Run("wait 3\nclick " + Popup + "Update\nwait 3\nshow\nclick " + Popup + "Refresh\nwait 2\nshow\n"));
+			Assert.Contains(Popup + "Refresh [button]", screens[0]);
+			Assert.DoesNotContain(Popup + "Update [button]", screens[0]);
+			Assert.Contains(Popup + "Update [button]", screens[1]);
+		}
+	}
+
+	[Fact]
 	public void DownloadShowsPercentageAndMegabytesAndCancelAsksThenGoesBack()
 	{
 		using (var launcher = new Launcher().Sheet("curVerNum.win", "Rentavex", "1.1.0").SlowDownload("Rentavex", "RentavexSetup.exe", new byte[2097152], 60000))
