@@ -131,7 +131,8 @@ public class DialogPopup : MonoBehaviour{
                 }
                 break;
             case Type.WaitCloseGame:
-                Show("waitingCloseGame", (type == Type.InstallFinish ? "update" : "uninstall"), _options: new List<OptionButton>{
+                // It follows InstallFinish or UninstallFinish and keeps that dialog's title.
+                Show("waitingCloseGame", (titleID == "update" ? "update" : "uninstall"), _options: new List<OptionButton>{
                         new OptionButton("cancel", DialogPopup.blue, null, false),
                     });
                 // The string Show re-enables the close button at its end, so it is hidden
@@ -173,14 +174,14 @@ public class DialogPopup : MonoBehaviour{
                         }
                 });
                 
-                // When the player has opted out, the opted-out text is shown and the second button
-                // reads ok instead of cancel.
+                // When the player has opted out, the opted-out text is shown, the second button
+                // reads ok instead of cancel and Enter only closes the dialog.
                 bool isDisabled = Analytics.playerOptedOut;
                 Show((isDisabled==false)?"dataSecurity_Disclaimer":"dataSecurity_OptedOut", "dataSecurity", _options: new List<OptionButton>{
                         new OptionButton("dataSecurity_Manage", DialogPopup.green, CreateButtonAction(urlAction), !isDisabled),
                         new OptionButton((isDisabled==false)?"cancel":"ok", DialogPopup.blue, CreateButtonAction(new UnityAction(Cancel)).CreateEvent(action)),
                     },
-                    _enterAction:urlAction);
+                    _enterAction:isDisabled ? new UnityAction(Cancel) : urlAction);
                 break;
             default:
                 Debug.LogWarning("DialogPopup.Show(Type type) error: \"type\" argument is invalid: " + type);
@@ -240,7 +241,7 @@ public class DialogPopup : MonoBehaviour{
         window.sizeDelta = new Vector2(window.sizeDelta.x, Mathf.Max(56f + titleH, -descr.GetComponent<RectTransform>().sizeDelta.y + descr.preferredHeight + titleH));
 
         //                           manual screen adjustment
-        for(int i = 3;window.sizeDelta.y >= Screen.height || window.sizeDelta.x >= Screen.width || i > 13;i++){
+        for(int i = 3;(window.sizeDelta.y >= Screen.height || window.sizeDelta.x >= Screen.width) && i <= 13;i++){
             minButtonsWidth = i * buttonPrefab.GetComponent<RectTransform>().sizeDelta.x;
             float tempX = 130.2f + Mathf.Max(buttonsWidth,minButtonsWidth) + (Mathf.Max(options.Count,i)-1)*buttonsContainer.GetComponent<HorizontalLayoutGroup>().spacing;
             if(tempX > Screen.width){

@@ -161,6 +161,7 @@ public class DiscordWidgetController : MonoBehaviour
 			Debug.LogWarning("The HTTP request for the Discord Widget data returned an error code: " + www.responseCode);
 			loading.sprite = Resources.Load<Sprite>("DiscordWidgetError");
 			loadingNo = -1;
+			www.Dispose();
 			yield break;
 		}
 		if(!string.IsNullOrEmpty(www.error))
@@ -168,6 +169,7 @@ public class DiscordWidgetController : MonoBehaviour
 			Debug.LogWarning("Error while downloading Discord Widget data: " + www.error);
 			loading.sprite = Resources.Load<Sprite>("DiscordWidgetError");
 			loadingNo = -1;
+			www.Dispose();
 			yield break;
 		}
 		if(www.downloadHandler.text == "{\"code\": 50004, \"message\": \"Widget Disabled\"}")
@@ -175,9 +177,11 @@ public class DiscordWidgetController : MonoBehaviour
 			Debug.LogWarning("Widget disabled on Discord's Server Settings");
 			loading.sprite = Resources.Load<Sprite>("DiscordWidgetError");
 			loadingNo = -1;
+			www.Dispose();
 			yield break;
 		}
 		data = JsonUtility.FromJson<DiscordWidgetData>(www.downloadHandler.text);
+		www.Dispose();
 		dataObtained = true;
 		SetupUI();
 	}

@@ -46,7 +46,7 @@ public class Logger : MonoBehaviour {
                     break;
             }
 
-            return (colorString != "" ? "<color=" + colorString + ">" : "") + logString + "\n" + stackTrace + (colorString != "" ? "</color>" : "").Trim('\n');
+            return (colorString != "" ? "<color=" + colorString + ">" : "") + (logString + "\n" + stackTrace).Trim('\n') + (colorString != "" ? "</color>" : "");
         }
 
         public static string ListToString(List<LogItem> input)

@@ -203,8 +203,15 @@ public class OptionsCarrousel : MonoBehaviour
             return;
         
         curIndex = Mathf.Clamp(index,0,buttons.Count);
+        // actives is a copy, so force turns on the action's own flag
         if(force)
-            actives[curIndex] = true;
+        {
+            if(curIndex == INSTALL) install = true;
+            else if(curIndex == UPDATE) update = true;
+            else if(curIndex == REPAIR) repair = true;
+            else if(curIndex == UNINSTALL) uninstall = true;
+            else if(curIndex == CANCEL) cancel = true;
+        }
         
         if(actives[curIndex])
             buttons[curIndex].gameObject.SetActive(true);

@@ -50,6 +50,8 @@ public class EngineTests
 			Assert.Equal(new[] { "Previous", "Next", "Repair" }, shown());
 			c.ShowNext();
 			Assert.Equal(new[] { "Previous", "Next", "Install" }, shown());
+			c.Set(OptionsCarrousel.UNINSTALL, true);
+			Assert.Equal(new[] { "Previous", "Next", "Uninstall" }, shown());
 		}
 		finally { UnityEngine.Object.DestroyImmediate(root); }
 	}
