@@ -19,19 +19,25 @@ public class GameTests
 	}
 	static string Version(Launcher l) => File.ReadAllText(Path.Combine(l.gamePath, "IFSCL", "version.txt")).Replace("\n", ".");
 
-	// The game zip with 1.2 MB of incompressible padding, so its size and progress show.
-	static byte[] PaddedZip(Launcher l)
+	// The game zip with entries added by add, under its password.
+	static byte[] GameZipWith(Launcher l, Action<Ionic.Zip.ZipFile> add)
 	{
 		var ms = new MemoryStream();
 		using (var zip = Ionic.Zip.ZipFile.Read(Path.Combine(l.online, "IFSCL.zip")))
 		{
-			var pad = new byte[1258291];
-			new Random(1).NextBytes(pad);
 			zip.Password = "xana";
-			zip.AddEntry("IFSCL/pad.bin", pad);
+			add(zip);
 			zip.Save(ms);
 		}
 		return ms.ToArray();
+	}
+
+	// The game zip with 1.2 MB of incompressible padding, so its size and progress show.
+	static byte[] PaddedZip(Launcher l)
+	{
+		var pad = new byte[1258291];
+		new Random(1).NextBytes(pad);
+		return GameZipWith(l, zip => zip.AddEntry("IFSCL/pad.bin", pad));
 	}
 
 	[Theory]
@@ -135,14 +141,8 @@ public class GameTests
 	{
 		using (var launcher = new Launcher())
 		{
-			var ms = new MemoryStream();
-			using (var zip = Ionic.Zip.ZipFile.Read(Path.Combine(launcher.online, "IFSCL.zip")))
-			{
-				zip.Password = "xana";
-				for (int i = 0; i < 4000; i++) zip.AddEntry("IFSCL/data/" + i + ".bin", new byte[2048]);
-				zip.Save(ms);
-			}
-			File.WriteAllBytes(Path.Combine(launcher.online, "IFSCL.zip"), ms.ToArray());
+			byte[] big = GameZipWith(launcher, zip => { for (int i = 0; i < 4000; i++) zip.AddEntry("IFSCL/data/" + i + ".bin", new byte[2048]); });
+			File.WriteAllBytes(Path.Combine(launcher.online, "IFSCL.zip"), big);
 			launcher.InstallGame("3.6.1");
 			string[] screens = Launcher.Screens(launcher.Run("wait 3\nclick Canvas/Game/Carrousel/Update\nwait 4\n" +
 				"type Canvas/Popups/Password/Field xana\nclick Canvas/Popups/Password/OK\nwait 1\nshow\nclick Canvas/Game/Carrousel/Cancel\nclick Canvas/Popups/Dialog/Buttons/yes\nwait 3\nshow\n"));
