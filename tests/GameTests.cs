@@ -1,6 +1,5 @@
-// The game panel through the example's scene (DESIGN.md jobs 4 to 7, 10's folders, 11): state text
-// and carrousel, install/update with the zip password, cancels with rollback, uninstall, play,
-// folder buttons and the trailer.
+// The game panel through the example's scene: state text and carrousel, install/update with the
+// zip password, cancels with rollback, uninstall, play, folder buttons and the trailer.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
-// The launcher's helper classes (DESIGN job 18), run in-process. Engine state is static, so every
-// class here is in the "engine" collection.
+// The launcher's helper classes, run in-process. Engine state is static, so every class here is
+// in the "engine" collection.
 using System;
 using System.Collections.Generic;
 using System.IO;

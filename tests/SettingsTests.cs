@@ -1,5 +1,5 @@
-// Settings, languages, side links (DESIGN jobs 8, 9, 10) and the window, dialogs, copy log and
-// firewall link (jobs 12 to 15), through the example's scene.
+// Settings, languages, side links and the window, dialogs, copy log and firewall link, through
+// the example's scene.
 using System;
 using System.IO;
 using System.Linq;
