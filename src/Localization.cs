@@ -27,17 +27,17 @@ public class Row{
 
 	public string GetStringData(string colID){
 		if(colID == "en")
-			return _en.ToString();
+			return _en;
 		if(colID == "fr")
-			return _fr.ToString();
+			return _fr;
 		if(colID == "es")
-			return _es.ToString();
+			return _es;
 		if(colID == "it")
-			return _it.ToString();
+			return _it;
 		if(colID == "pl")
-			return _pl.ToString();
+			return _pl;
 		if(colID == "pt")
-			return _pt.ToString();
+			return _pt;
 		if(colID == ""){
 			Debug.LogError("The language variable is empty.");
 			return "NO LANGUAGE";
@@ -51,26 +51,25 @@ public class Row{
 	/// 0 to 5 gives an empty string.
 	/// </summary>
 	public string GetStringDataByIndex(int index){
-		string temp = string.Empty;
 		switch(index){
-			case 0: return _en.ToString();
-			case 1: return _fr.ToString();
-			case 2: return _es.ToString();
-			case 3: return _it.ToString();
-			case 4: return _pl.ToString();
-			case 5: return _pt.ToString();
-			default: return temp;
+			case 0: return _en;
+			case 1: return _fr;
+			case 2: return _es;
+			case 3: return _it;
+			case 4: return _pl;
+			case 5: return _pt;
+			default: return string.Empty;
 		}
 	}
 
 	public override string ToString(){
 		return
-		"{en : " + _en.ToString() + "} " +
-		"{fr : " + _fr.ToString() + "} " +
-		"{es : " + _es.ToString() + "} " +
-		"{it : " + _it.ToString() + "} " +
-		"{pl : " + _pl.ToString() + "} " +
-		"{pt : " + _pt.ToString() + "} ";
+		"{en : " + _en + "} " +
+		"{fr : " + _fr + "} " +
+		"{es : " + _es + "} " +
+		"{it : " + _it + "} " +
+		"{pl : " + _pl + "} " +
+		"{pt : " + _pt + "} ";
 	}
 
 	public string this[int i]{

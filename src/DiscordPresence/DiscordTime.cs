@@ -4,7 +4,7 @@ using UnityEngine;
 namespace DiscordPresence {
 	public static class DiscordTime {
 		/// <summary>
-		/// Use to get the time now, but in the correct format for Discord. This function returns the correct type and does not require a '<god cast</god>'.
+		/// Use to get the time now, but in the correct format for Discord. This function returns the correct type and does not require a cast.
 		/// </summary>
 		public static long TimeNow() => (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
 		[Obsolete("AddTime (ref) is deprecated. Use regular add time method instead.")]
