@@ -20,7 +20,7 @@ public class CSVReader
 		List<string> _lines = new List<string>();
 		bool isParsingText = false;
 		bool isParsingEscape = false;
-		string REDstring = "";
+		string currentLine = "";
 		if(string.IsNullOrEmpty(csvString))
 		{
 			Debug.Log("Error: Trying to get values with no csv data set.");
@@ -45,25 +45,25 @@ public class CSVReader
 					isParsingEscape = true;
 				}
 			}
-			if(c == '\n')
+			if(c == LINE_PARSER)
 			{
 				if(isParsingText && !isParsingEscape)
 				{
-					REDstring += c;
+					currentLine += c;
 				}
 				else
 				{
-					_lines.Add(REDstring);
-					REDstring = "";
+					_lines.Add(currentLine);
+					currentLine = "";
 				}
 			}
 			else
 			{
-				REDstring += c;
+				currentLine += c;
 			}
 		}
-		_lines.Add(REDstring + " ");
-		REDstring = "";
+		_lines.Add(currentLine + " ");
+		currentLine = "";
 		return _lines;
 	}
 
@@ -80,7 +80,7 @@ public class CSVReader
 		bool isParsingText = false;
 		bool isParsingEscape = false;
 		bool isSkipping = false;
-		string REDstring = "";
+		string currentCell = "";
 		foreach (char c in line)
 		{
 			if(isParsingText && isParsingEscape)
@@ -97,7 +97,7 @@ public class CSVReader
 			{
 				if(isSkipping)
 				{
-					REDstring += c;
+					currentCell += c;
 				}
 				else
 				{
@@ -116,25 +116,25 @@ public class CSVReader
 			{
 				isSkipping = false;
 			}
-			if(c == ',')
+			if(c == CELL_PARSER)
 			{
 				if(isParsingText && !isParsingEscape)
 				{
-					REDstring += c;
+					currentCell += c;
 				}
 				else
 				{
-					words.Add(REDstring);
-					REDstring = "";
+					words.Add(currentCell);
+					currentCell = "";
 				}
 			}
 			else if(c != '"')
 			{
-				REDstring += c;
+				currentCell += c;
 			}
 		}
-		words.Add(REDstring.Trim());
-		REDstring = "";
+		words.Add(currentCell.Trim());
+		currentCell = "";
 		return words;
 	}
 	public CSVLine GetLineFromID(string ID)

@@ -258,16 +258,16 @@ public class DiscordRichPresence : MonoBehaviour
 	}	
 	public string TypeToName(Type t, Version v)
 	{
-		string destring = downloading ? "Downloading " : playing ? "Playing " : "";
+		string activity = downloading ? "Downloading " : playing ? "Playing " : "";
 		switch (t)
 		{
 			default:
 			{
-				return destring + "Rentavex Launcher " + Version.CreateFromFullNumber(Application.version).niceNumber(true);
+				return activity + "Rentavex Launcher " + Version.CreateFromFullNumber(Application.version).niceNumber(true);
 			}
 			case Type.IFSCL:
 			{
-				return destring + "IFSCL " + v.niceNumber(true);
+				return activity + "IFSCL " + v.niceNumber(true);
 			}
 		}
 	}	

@@ -110,24 +110,24 @@ public class RentavexVersionManager : MonoBehaviour
             downloadPercentage = 100;
             CSVReader docText = CSVReader.New(www.downloadHandler.text);
 
-            string oS = "";
-            string eW = "";
+            string os = "";
+            string bits = "";
 
             if (SystemInfo.operatingSystem.EndsWith("64bit"))
             {
-                eW = ".64";
-                oS = ".win";
+                bits = ".64";
+                os = ".win";
             }
             else
             {
-                eW = ".32";
-                oS = ".win";
+                bits = ".32";
+                os = ".win";
             }
 
-            onlineVersion = Version.CreateFromFullNumber(docText.SafeParse("curVerNum" + oS + eW, "Rentavex", "9999.9999.9999.9999"));
-            earliestSupportedVersion = Version.CreateFromFullNumber(docText.SafeParse("earSupVerNum" + oS + eW, "Rentavex", "9999.9999.9999.9999"));
+            onlineVersion = Version.CreateFromFullNumber(docText.SafeParse("curVerNum" + os + bits, "Rentavex", "9999.9999.9999.9999"));
+            earliestSupportedVersion = Version.CreateFromFullNumber(docText.SafeParse("earSupVerNum" + os + bits, "Rentavex", "9999.9999.9999.9999"));
 
-            foreach (string s in docText.SafeParse("unsupVer" + oS + eW, "Rentavex", currentVersion.fullNumber).Split(';'))
+            foreach (string s in docText.SafeParse("unsupVer" + os + bits, "Rentavex", currentVersion.fullNumber).Split(';'))
             {
                 Version version = Version.CreateFromFullNumber(s.StartsWith("!") ? s.Substring(1) : s);
                 if (!unsupportedVersions.Contains(version))
@@ -139,7 +139,7 @@ public class RentavexVersionManager : MonoBehaviour
                 }
             }
 
-            updateURL = docText.SafeParse("URL" + oS + eW, "Rentavex", "");
+            updateURL = docText.SafeParse("URL" + os + bits, "Rentavex", "");
             if(verDis)
                 updateURL = "";
 

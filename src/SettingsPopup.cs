@@ -102,14 +102,14 @@ public class SettingsPopup : MonoBehaviour
                         {
                             case SettingsButton.ActionType.Initialize:
                                 RentavexVersionManager.State state = RentavexVersionManager.instance.state;
-                                int button_ = -1;
+                                int updateValue = -1;
                                 if (state == RentavexVersionManager.State.Updated)
-                                    button_ = 0;
+                                    updateValue = 0;
                                 else if (state == RentavexVersionManager.State.Obsolete)
-                                    button_ = 1;
+                                    updateValue = 1;
                                 else if (state == RentavexVersionManager.State.Unsupported)
-                                    button_ = 2;
-                                button.Setup(Localization.getPatchkit("rentavexSelfUpdater"), button_ == -1 ? SettingsButton.ButtonType.Button : SettingsButton.ButtonType.Update, button_, true);
+                                    updateValue = 2;
+                                button.Setup(Localization.getPatchkit("rentavexSelfUpdater"), updateValue == -1 ? SettingsButton.ButtonType.Button : SettingsButton.ButtonType.Update, updateValue, true);
                                 break;
                             case SettingsButton.ActionType.Click:
                                 InstantiateMenuType(Menu.RentavexUpdater);

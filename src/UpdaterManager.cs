@@ -164,23 +164,22 @@ public class UpdaterManager : MonoBehaviour
         else
         {
             //IFSCL
-            CSVReader Data;
-            Data = CSVReader.New(www.downloadHandler.text);
-            string bit_name = "", num_bit = "";
-            bit_name = ".win";
+            CSVReader data = CSVReader.New(www.downloadHandler.text);
+            string os = "", bits = "";
+            os = ".win";
 
             if (Environment.Is64BitOperatingSystem)
             {
-                num_bit = ".64";
+                bits = ".64";
             }
             else
             {
-                num_bit = ".32";
+                bits = ".32";
             }
-            string onlineVersionString = Data.SafeParse("curVerNum"+bit_name+num_bit, gameName.ToString(), "", false);
-            updateURL = Data.SafeParse("URL"+bit_name+num_bit, gameName.ToString(), "", false);
-            latTrailerID = Data.SafeParse("trailerID", gameName.ToString(), "", false);
-            trailerListID = Data.SafeParse("overrideListID", gameName.ToString(), "PL22E20FC527F52BEB", true);
+            string onlineVersionString = data.SafeParse("curVerNum"+os+bits, gameName.ToString(), "", false);
+            updateURL = data.SafeParse("URL"+os+bits, gameName.ToString(), "", false);
+            latTrailerID = data.SafeParse("trailerID", gameName.ToString(), "", false);
+            trailerListID = data.SafeParse("overrideListID", gameName.ToString(), "PL22E20FC527F52BEB", true);
 
             if (!String.IsNullOrEmpty(latTrailerID.Trim()))
             {
@@ -520,7 +519,7 @@ public class UpdaterManager : MonoBehaviour
         e.Cancel = !installationLaunched; //the installation was cancelled: stop extracting
         if (e.EventType == ZipProgressEventType.Extracting_BeforeExtractEntry)
         {
-            downloadPercentage_threadSafe = (int)((((float)e.EntriesExtracted) / ((float)e.EntriesTotal))*100);
+            downloadPercentage_threadSafe = (int)((float)e.EntriesExtracted / e.EntriesTotal * 100);
         }
     }
 
@@ -644,7 +643,7 @@ public class UpdaterManager : MonoBehaviour
         refreshButton.gameObject.SetActive(false);
         loadIcon.SetActive(false);
 
-        if (gameName == 0)
+        if (gameName == Game.Nothing)
         {
             Debug.LogError("gameName is Nothing - you must assign this variable prior to initializing the UpdaterManager (called on Start())");
             gameName = Game.IFSCL;

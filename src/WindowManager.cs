@@ -155,8 +155,8 @@ public class WindowManager : MonoBehaviour {
 	}
 	public static void CallRefresh() {
 		lastRefresh = DateTime.Now;
-		foreach(var um in FindObjectsOfType<Transform>()) {
-			um.SendMessage("Refresh", SendMessageOptions.DontRequireReceiver);
+		foreach(var t in FindObjectsOfType<Transform>()) {
+			t.SendMessage("Refresh", SendMessageOptions.DontRequireReceiver);
 		}
 	}
 	void OnApplicationFocus(bool focus) {
