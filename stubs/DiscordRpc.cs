@@ -48,8 +48,7 @@ public class DiscordRpc
 			if (line == lastPrinted)
 				return;
 			lastPrinted = line;
-			Console.Out.WriteLine(line);
-			Console.Out.Flush();
+			UnityEngine.StandInPlayer.Print(line);
 		}
 	}
 }

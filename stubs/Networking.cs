@@ -571,17 +571,11 @@ namespace UnityEngine.Networking
 		}
 	}
 
-	public class DownloadHandlerTexture : DownloadHandler
+	public class DownloadHandlerTexture : DownloadHandlerBuffer
 	{
-		readonly MemoryStream bytes = new MemoryStream();
 		bool succeeded;
 		bool textureBuilt;
 		Texture2D builtTexture;
-
-		public override byte[] data
-		{
-			get { lock (sync) return bytes.ToArray(); }
-		}
 
 		public Texture2D texture
 		{
@@ -594,7 +588,7 @@ namespace UnityEngine.Networking
 						return null;
 					if (textureBuilt)
 						return builtTexture;
-					image = bytes.ToArray();
+					image = data;
 				}
 				Texture2D result = Build(image);
 				lock (sync)
@@ -612,12 +606,6 @@ namespace UnityEngine.Networking
 			if (!t.LoadImage(image))
 				return null;
 			return t;
-		}
-
-		internal override void Receive(byte[] buffer, int count)
-		{
-			lock (sync)
-				bytes.Write(buffer, 0, count);
 		}
 
 		internal override void Finish(bool succeeded)

@@ -111,7 +111,6 @@ namespace UnityEngine
 			if (!wasActive && g.activeInHierarchy) Activate(g);
 			else if (wasActive && !g.activeInHierarchy) Deactivate(g);
 		}
-		internal static void ParentChanged(GameObject g, bool wasActive) { ActivationChanged(g, wasActive); }
 
 		internal static void ComponentAdded(Component c)
 		{
@@ -129,6 +128,15 @@ namespace UnityEngine
 			else { b.StopAllCoroutines(); Call(b, "OnDisable"); }
 		}
 
+		// A woken behaviour being destroyed gets OnDisable if it was running, then OnDestroy.
+		static void TearDown(MonoBehaviour b, bool wasActive)
+		{
+			if (!b.awoken) return;
+			if (wasActive && b.enabled) Call(b, "OnDisable");
+			b.StopAllCoroutines();
+			Call(b, "OnDestroy");
+		}
+
 		internal static void DestroyLater(Object o) { if (o) lock (toDestroy) toDestroy.Add(o); }
 
 		internal static void DestroyNow(Object o)
@@ -139,26 +147,14 @@ namespace UnityEngine
 			{
 				var c = (Component)o;
 				if (c is Transform) return;
-				if (c is MonoBehaviour && ((MonoBehaviour)c).awoken)
-				{
-					if (c.gameObject.activeInHierarchy && ((MonoBehaviour)c).enabled) Call(c, "OnDisable");
-					((MonoBehaviour)c).StopAllCoroutines();
-					Call(c, "OnDestroy");
-				}
+				if (c is MonoBehaviour) TearDown((MonoBehaviour)c, c.gameObject.activeInHierarchy);
 				c.destroyed = true;
 				c.gameObject.components.Remove(c);
 				return;
 			}
 			foreach (Transform child in g.transform.children.ToArray()) DestroyNow(child.gameObject);
 			bool wasActive = g.activeInHierarchy;
-			foreach (Component c in g.components.ToArray())
-			{
-				var b = c as MonoBehaviour;
-				if (b == null || !b.awoken) continue;
-				if (wasActive && b.enabled) Call(b, "OnDisable");
-				b.StopAllCoroutines();
-				Call(b, "OnDestroy");
-			}
+			foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().ToArray()) TearDown(b, wasActive);
 			g.transform.SetParent(null);
 			g.destroyed = true;
 			foreach (Component c in g.components) c.destroyed = true;

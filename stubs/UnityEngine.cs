@@ -202,7 +202,7 @@ namespace UnityEngine
 			if (_parent != null) _parent.children.Remove(this);
 			_parent = newParent;
 			if (newParent != null) newParent.children.Add(this);
-			StandInPlayer.ParentChanged(gameObject, wasActive);
+			StandInPlayer.ActivationChanged(gameObject, wasActive);
 		}
 
 		public Transform Find(string path)
@@ -428,7 +428,11 @@ namespace UnityEngine
 			string file = Path.Combine(root, path + ".png");
 			return File.Exists(file) ? LoadFile(file) : null;
 		}
-		public static Object Load(string path, Type type) { return type.IsInstanceOfType(Load(path)) ? Load(path) : null; }
+		public static Object Load(string path, Type type)
+		{
+			Object loaded = Load(path);
+			return type.IsInstanceOfType(loaded) ? loaded : null;
+		}
 		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
